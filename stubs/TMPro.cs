@@ -8,7 +8,6 @@ namespace TMPro
 {
     public enum FontStyles
     {
-        Normal,
         Bold
     }
 
@@ -21,7 +20,6 @@ namespace TMPro
 
     public enum TextOverflowModes
     {
-        Overflow,
         Truncate
     }
 

@@ -138,7 +138,6 @@ namespace UnityEngine.UI
     {
         public enum FitMode
         {
-            Unconstrained,
             PreferredSize
         }
 

@@ -237,11 +237,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float Seconds;
 
@@ -428,7 +424,6 @@ namespace UnityEngine
 
     public enum FontStyle
     {
-        Normal,
         Bold
     }
 
@@ -440,13 +435,11 @@ namespace UnityEngine
 
     public enum HorizontalWrapMode
     {
-        Wrap,
         Overflow
     }
 
     public enum VerticalWrapMode
     {
-        Truncate,
-        Overflow
+        Truncate
     }
 }
