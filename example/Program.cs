@@ -78,12 +78,17 @@ public static class Program
         GameObject go = transform.gameObject;
         if (!go.activeInHierarchy)
             yield break;
-        string own = go.GetComponent<Text>()?.text ?? go.GetComponent<TextMeshProUGUI>()?.text;
+        string own = OwnText(go);
         if (own != null)
             yield return own;
         for (int i = 0; i < transform.childCount; i++)
             foreach (string text in Texts(transform.GetChild(i)))
                 yield return text;
+    }
+
+    private static string OwnText(GameObject go)
+    {
+        return go.GetComponent<Text>()?.text ?? go.GetComponent<TextMeshProUGUI>()?.text;
     }
 
     private static void Show(LobbyManager lobbyManager)
@@ -112,7 +117,7 @@ public static class Program
             }
             else if (child.gameObject.activeInHierarchy)
             {
-                string own = child.GetComponent<Text>()?.text ?? child.GetComponent<TextMeshProUGUI>()?.text;
+                string own = OwnText(child.gameObject);
                 if (own != null)
                     Console.WriteLine("  " + own);
                 ShowLines(child);
