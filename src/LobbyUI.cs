@@ -126,12 +126,10 @@ public static class LobbyUI
         scbRect.pivot            = new Vector2(1f, 0.5f);
         scbRect.offsetMin        = new Vector2(-10f, 60f);
         scbRect.offsetMax        = new Vector2(  0f, -90f);
-        // This runs after the offsets, so it replaces them and keeps the rect's centre. With the x
-        // anchors both at 1 and pivot x = 1, the bar ends up 14 wide, from -14 to 0. The offsets
-        // put the centre at y = 0.5*60 + 0.5*(-90) = -15, and a height delta of 0 makes the bar
-        // the full panel height around that centre. Reordering these lines changes the bar's
-        // height.
-        scbRect.sizeDelta        = new Vector2(14f, 0f);
+        // This runs after the offsets and keeps the rect's pivot. With the x anchors both at 1 and
+        // pivot x = 1, the bar ends up 14 wide, from -14 to 0. Its height stays the one the
+        // offsets set, so the bar spans the list area, 60 from the bottom to 90 from the top.
+        scbRect.sizeDelta        = new Vector2(14f, scbRect.sizeDelta.y);
 
         // Scroll rect
         GameObject scrollGo  = new GameObject("ScrollRect");
@@ -282,9 +280,10 @@ public static class LobbyUI
             nameTextUgui.color            = Color.white;
             nameTextUgui.alignment        = TextAnchor.MiddleLeft;
             nameTextUgui.text             = lobbyName;
-            // The text does not wrap. Its width in the row is set by the LayoutElement below
-            // (flexibleWidth 1), not by the text length.
-            nameTextUgui.horizontalOverflow = HorizontalWrapMode.Overflow; // no wrapping ever
+            // The text wraps inside its cell, whose width is set by the LayoutElement below
+            // (flexibleWidth 1), not by the text length, so a long name stays out of the other
+            // columns.
+            nameTextUgui.horizontalOverflow = HorizontalWrapMode.Wrap;
             nameTextUgui.verticalOverflow   = VerticalWrapMode.Truncate;   // clip, never expand
         }
 
@@ -452,7 +451,7 @@ public static class LobbyUI
     public static TMP_FontAsset GetGameFont()
     {
         // Once a font is cached, later calls skip the scene search and the fallback setup.
-        // ResetRowCount clears this cache.
+        // ResetRowCount clears this cache; the Arial fallback asset is kept and reused.
         if (_cachedFont != null) return _cachedFont;
 
         TextMeshProUGUI existing = Object.FindAnyObjectByType<TextMeshProUGUI>();
@@ -480,9 +479,9 @@ public static class LobbyUI
             // A dynamic font asset built from the built-in Arial font, so glyphs missing from the
             // game font are looked up in it.
             _fallbackFont = TMP_FontAsset.CreateFontAsset(arialFont);
-            if (!_cachedFont.fallbackFontAssetTable.Contains(_fallbackFont))
-                _cachedFont.fallbackFontAssetTable.Add(_fallbackFont);
         }
+        if (!_cachedFont.fallbackFontAssetTable.Contains(_fallbackFont))
+            _cachedFont.fallbackFontAssetTable.Add(_fallbackFont);
 
         return _cachedFont;
     }
@@ -492,11 +491,10 @@ public static class LobbyUI
     public static void ResetRowCount()
     {
         // The font cache is cleared along with the count. The next GetGameFont call searches again
-        // and builds a new Arial fallback asset.
+        // and adds the same Arial fallback asset to the font it finds, if it lacks it.
         _rowCount = 0;
         // Also reset font cache so it gets re-fetched next menu open
         _cachedFont  = null;
-        _fallbackFont = null;
     }
 }
 

@@ -157,12 +157,11 @@ public class CustomLobbyPlugin : BaseUnityPlugin
             yield break;
         }
 
-        // A null result without an error is treated as an empty list, and known lobbies keep their
-        // age because the increment below is skipped.
-        if (result == null)
+        // A null result without an error is an empty list. With nothing listed it says so;
+        // otherwise every known lobby ages below like any missed poll.
+        if (result == null && _knownLobbies.Count == 0)
         {
-            if (_knownLobbies.Count == 0)
-                LobbyUI.ShowStatusText("No lobbies found.");
+            LobbyUI.ShowStatusText("No lobbies found.");
             yield break;
         }
 
@@ -170,7 +169,7 @@ public class CustomLobbyPlugin : BaseUnityPlugin
         foreach (var kvp in _knownLobbies) kvp.Value.MissedPolls++;
 
         // Process the results
-        var lobbies_local = result;
+        var lobbies_local = result ?? new Lobby[0];
         foreach (var lobby in lobbies_local)
         {
             if (!lobby.Id.IsValid)

@@ -435,7 +435,7 @@ namespace UnityEngine
 
     public enum HorizontalWrapMode
     {
-        Overflow
+        Wrap
     }
 
     public enum VerticalWrapMode

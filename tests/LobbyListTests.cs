@@ -204,6 +204,11 @@ public class LobbyListTests : IDisposable
         Assert.Equal(2, Rows().Length);
         Frames(1);
         Assert.Equal(new[] { "Alice's Game | 1/4 | Join" }, Rows());
+
+        // Once no lobby is left, Steam answers none, and the last row still ages out.
+        Listed("Alice's Game").SetJoinable(false);
+        Frames(30);
+        Assert.Empty(Rows());
     }
 
     [Fact]
