@@ -134,11 +134,11 @@ public static class LobbyUI
         // Scroll rect
         GameObject scrollGo  = new GameObject("ScrollRect");
         scrollGo.transform.SetParent(panelGo.transform, false);
-        RectTransform scrollRect2 = scrollGo.AddComponent<RectTransform>();
-        scrollRect2.anchorMin = new Vector2(0f, 0f);
-        scrollRect2.anchorMax = new Vector2(1f, 1f);
-        scrollRect2.offsetMin = new Vector2(10f,  60f);  // left + bottom
-        scrollRect2.offsetMax = new Vector2(-24f, -90f);  // right (clear scrollbar) + top (clear header)
+        RectTransform scrollRect = scrollGo.AddComponent<RectTransform>();
+        scrollRect.anchorMin = new Vector2(0f, 0f);
+        scrollRect.anchorMax = new Vector2(1f, 1f);
+        scrollRect.offsetMin = new Vector2(10f,  60f);  // left + bottom
+        scrollRect.offsetMax = new Vector2(-24f, -90f);  // right (clear scrollbar) + top (clear header)
         ScrollRect scroll = scrollGo.AddComponent<ScrollRect>();
         scroll.horizontal             = false;
         scroll.vertical               = true;
@@ -161,12 +161,12 @@ public static class LobbyUI
 
         GameObject contentGo   = new GameObject("Content");
         contentGo.transform.SetParent(viewportGo.transform, false);
-        RectTransform contentRect2 = contentGo.AddComponent<RectTransform>();
-        contentRect2.anchorMin = new Vector2(0f, 1f);
-        contentRect2.anchorMax = new Vector2(1f, 1f);
-        contentRect2.pivot     = new Vector2(0.5f, 1f);
-        contentRect2.offsetMin = Vector2.zero;
-        contentRect2.offsetMax = Vector2.zero;
+        RectTransform contentRect = contentGo.AddComponent<RectTransform>();
+        contentRect.anchorMin = new Vector2(0f, 1f);
+        contentRect.anchorMax = new Vector2(1f, 1f);
+        contentRect.pivot     = new Vector2(0.5f, 1f);
+        contentRect.offsetMin = Vector2.zero;
+        contentRect.offsetMax = Vector2.zero;
         VerticalLayoutGroup contentLayout = contentGo.AddComponent<VerticalLayoutGroup>();
         contentLayout.spacing                = 8f;
         contentLayout.padding                = new RectOffset(0, 0, 4, 4);
@@ -178,7 +178,7 @@ public static class LobbyUI
         // Content height follows the rows' preferred heights. Without this the content rect stays
         // at height 0 and there is nothing to scroll.
         fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-        scroll.content     = contentRect2;
+        scroll.content     = contentRect;
 
         // Status Text
         GameObject pulseTextGo = new GameObject("PulseStatus");
