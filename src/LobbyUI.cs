@@ -343,10 +343,9 @@ public static class LobbyUI
         joinTextRect.offsetMax = Vector2.zero;
 
         // Join handler
-        Steamworks.Data.Lobby capturedLobby = lobby;
         joinBtn.onClick.AddListener(() =>
         {
-            Debug.Log("Lobby List: Joining " + capturedLobby.Id.Value);
+            Debug.Log("Lobby List: Joining " + lobby.Id.Value);
             // The window is hidden and polling stopped before the join starts. The join still goes
             // ahead if the window is already gone.
             if (CustomLobbyPlugin.UIWindow != null) CustomLobbyPlugin.UIWindow.SetActive(false);
@@ -354,7 +353,7 @@ public static class LobbyUI
             // LobbyManager is looked up at click time rather than at row creation.
             LobbyManager manager = Object.FindAnyObjectByType<LobbyManager>();
             if (manager != null)
-                manager.JoinLobby(capturedLobby);
+                manager.JoinLobby(lobby);
             else
                 Debug.LogError("Lobby List: LobbyManager not found!");
         });
