@@ -169,8 +169,7 @@ public class CustomLobbyPlugin : BaseUnityPlugin
         foreach (var kvp in _knownLobbies) kvp.Value.MissedPolls++;
 
         // Process the results
-        var lobbies_local = result ?? new Lobby[0];
-        foreach (var lobby in lobbies_local)
+        foreach (var lobby in result ?? new Lobby[0])
         {
             if (!lobby.Id.IsValid)
                 continue;
