@@ -236,8 +236,7 @@ public class CustomLobbyPlugin : BaseUnityPlugin
     /// Requests the worldwide lobby list and delivers the result, or the
     /// exception that occurred, via the callback.
     /// </summary>
-    private static async void FetchLobbiesAsync(
-        System.Action<Steamworks.Data.Lobby[], System.Exception> callback)
+    private static async void FetchLobbiesAsync(Action<Lobby[], Exception> callback)
     {
         try
         {
